@@ -1,0 +1,41 @@
+using System;
+using Microsoft.Extensions.DependencyInjection;
+using Moonlit;
+using Moonlit.App;
+
+namespace Moonlit.Scheduling.QuartzImpl
+{
+    public static class DependencyUtility
+    {
+        /// <summary>
+        /// Registers the scheduler and trigger builder as singletons, then lets the caller add
+        /// storage settings through the builder, for example UseMySql.
+        /// </summary>
+        public static IMoonlitApplicationBuilder AddQuartzScheduler(this IMoonlitApplicationBuilder ss,
+            Action<IQuartzSchedulerBuilder> configure = null)
+        {
+            ss.Services.AddSingleton<IScheduler, QuartzScheduler>();
+            ss.Services.AddSingleton<ITriggerBuilder, QuartzTriggerBuilder>();
+            // The builder only wraps the same service collection, so anything configured through
+            // it lands in the application's services.
+            var b = new QuartzSchedulerBuilderImpl(ss.Services);
+            configure?.Invoke(b);
+            return ss;
+        }
+
+        internal class QuartzSchedulerBuilderImpl : IQuartzSchedulerBuilder
+        {
+            public QuartzSchedulerBuilderImpl(IServiceCollection services)
+            {
+                Services = services;
+            }
+
+            public IServiceCollection Services { get; }
+        }
+
+        public interface IQuartzSchedulerBuilder
+        {
+            public IServiceCollection Services { get; }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading;
+
+namespace Moonlit.Scheduling.QuartzImpl
+{
+    public partial class ExecutionContext : IExecutionContext
+    {
+        /// <summary>
+        /// Scheduler is set by the caller after construction, see QuartzJobImpl.
+        /// </summary>
+        public ExecutionContext()
+        {
+        }
+    }
+}
