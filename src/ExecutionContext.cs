@@ -10,5 +10,7 @@ namespace Moonlit.Scheduling.QuartzImpl
         public ExecutionContext()
         {
         }
+
+        public IScheduler Scheduler { get; set; }
     }
 }

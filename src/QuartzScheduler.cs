@@ -43,7 +43,7 @@ namespace Moonlit.Scheduling.QuartzImpl
             var jobId = QuartzUtility.ParseJobKey(job.Name);
             // The job is stored as a type alias plus its JSON, which QuartzJobImpl resolves and
             // populates at run time.
-            var data = new Dictionary<string, object>()
+            IDictionary<string, object> data = new Dictionary<string, object>()
             {
                 { "type", TypeAlias.GetTypeName(typeof(TJob)) },
                 { "data", JsonConvert.SerializeObject(job) }

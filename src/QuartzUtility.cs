@@ -14,7 +14,7 @@ namespace Moonlit.Scheduling.QuartzImpl
             var p = s.Split('/');
             return p.Length switch
             {
-                1 => new JobKey("default", p[0]),
+                1 => new JobKey(p[0], "default"),
                 2 => new JobKey(p[1], p[0]),
                 _ => throw new ArgumentOutOfRangeException(s + "不是合法的组名")
             };

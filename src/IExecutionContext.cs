@@ -1,0 +1,7 @@
+namespace Moonlit.Scheduling
+{
+    public interface IExecutionContext
+    {
+        IScheduler Scheduler { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Moonlit.Scheduling
+{
+    public interface ITrigger
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Moonlit
+{
+    public class MoonlitValidationException : Exception
+    {
+        public MoonlitValidationException(string message) : base(message)
+        {
+        }
+    }
+}
