@@ -14,4 +14,5 @@ mariadb -e "CREATE DATABASE IF NOT EXISTS moonlit; CREATE USER IF NOT EXISTS 'mo
     GRANT ALL ON moonlit.* TO 'moonlit'@'localhost';"
 mariadb moonlit < src/tables_mysql.sql
 export MOONLIT_MYSQL="Server=localhost;Database=moonlit;Uid=moonlit;Pwd=moonlit"
-dotnet test
+dotnet build
+dotnet test --no-build
