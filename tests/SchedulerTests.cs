@@ -116,8 +116,9 @@ namespace Moonlit.Scheduling.Tests
                 Assert.Same(scheduler, context.Scheduler);
             }
             // The job goes when its trigger is done; no run may come after the third.
-            while (await scheduler.ContainsJob("g/run"))
+            for (var i = 0; i < 600 && await scheduler.ContainsJob("g/run"); i++)
                 await Task.Delay(50);
+            Assert.False(await scheduler.ContainsJob("g/run"));
             Assert.Empty(TestJob.Runs);
         }
 
