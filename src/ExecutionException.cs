@@ -4,8 +4,7 @@ namespace Moonlit.Scheduling
 {
     public class ExecutionException : Exception
     {
-        public ExecutionException(string message, bool refireImmediately = false, Exception inner = null)
-            : base(message, inner)
+        public ExecutionException(string message, bool refireImmediately = false) : base(message)
         {
             RefireImmediately = refireImmediately;
         }
