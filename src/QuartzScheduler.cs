@@ -34,7 +34,7 @@ namespace Moonlit.Scheduling.QuartzImpl
             _scheduler = factory.GetScheduler().GetAwaiter().GetResult();
             // Quartz creates job instances itself, so this listener supplies the service provider
             // and logger before each run.
-            _scheduler.ListenerManager.AddJobListener(new ServiceProviderAttachLitener(sp));
+            _scheduler.ListenerManager.AddJobListener(new ServiceProviderAttachListener(sp));
         }
 
         public async Task AddJob<TJob>(TJob job, bool replace, params Scheduling.ITrigger[] triggers)

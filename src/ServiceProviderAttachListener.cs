@@ -10,16 +10,16 @@ namespace Moonlit.Scheduling.QuartzImpl
     /// <summary>
     /// Quartz calls every job listener, so this only acts on QuartzJobImpl instances.
     /// </summary>
-    public class ServiceProviderAttachLitener : IJobListener
+    public class ServiceProviderAttachListener : IJobListener
     {
         private readonly IServiceProvider _sp;
 
         /// <summary>
         /// Quartz requires listener names to be unique within one scheduler.
         /// </summary>
-        public string Name { get; } = "test1";
+        public string Name { get; } = nameof(ServiceProviderAttachListener);
 
-        public ServiceProviderAttachLitener(IServiceProvider sp)
+        public ServiceProviderAttachListener(IServiceProvider sp)
         {
             _sp = sp;
         }
