@@ -11,16 +11,15 @@ namespace Moonlit.Scheduling.QuartzImpl
         /// Registers the scheduler and trigger builder as singletons, then lets the caller add
         /// storage settings through the builder, for example UseMySql.
         /// </summary>
-        public static IMoonlitApplicationBuilder AddQuartzScheduler(this IMoonlitApplicationBuilder ss,
+        public static IMoonlitApplicationBuilder AddQuartzScheduler(this IMoonlitApplicationBuilder app,
             Action<IQuartzSchedulerBuilder> configure = null)
         {
-            ss.Services.AddSingleton<IScheduler, QuartzScheduler>();
-            ss.Services.AddSingleton<ITriggerBuilder, QuartzTriggerBuilder>();
+            app.Services.AddSingleton<IScheduler, QuartzScheduler>();
+            app.Services.AddSingleton<ITriggerBuilder, QuartzTriggerBuilder>();
             // The builder only wraps the same service collection, so anything configured through
             // it lands in the application's services.
-            var b = new QuartzSchedulerBuilderImpl(ss.Services);
-            configure?.Invoke(b);
-            return ss;
+            configure?.Invoke(new QuartzSchedulerBuilderImpl(app.Services));
+            return app;
         }
 
         internal class QuartzSchedulerBuilderImpl : IQuartzSchedulerBuilder
