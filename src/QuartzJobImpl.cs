@@ -22,17 +22,17 @@ namespace Moonlit.Scheduling.QuartzImpl
             try
             {
                 // A job missing its stored type or data is skipped silently rather than failing.
-                if (!context.JobDetail.JobDataMap.TryGetValue("data", out var jd))
+                if (!context.JobDetail.JobDataMap.TryGetValue("data", out var data))
                     return;
-                if (!context.JobDetail.JobDataMap.TryGetValue("type", out var ty))
+                if (!context.JobDetail.JobDataMap.TryGetValue("type", out var type))
                     return;
-                var jtype = TypeAlias.GetType(ty.ToString());
+                var jobType = TypeAlias.GetType(type.ToString());
                 // Each run gets its own scope so scoped services are disposed when the run ends.
                 using var scope = ServiceProvider.CreateScope();
-                var job = (global::Moonlit.Scheduling.Job) scope.ServiceProvider.GetRequiredService(jtype);
+                var job = (global::Moonlit.Scheduling.Job) scope.ServiceProvider.GetRequiredService(jobType);
                 // Stored JSON overwrites the resolved job's properties; null values are ignored,
                 // so they keep the values the container set.
-                JsonConvert.PopulateObject(jd.ToString(), job,
+                JsonConvert.PopulateObject(data.ToString(), job,
                     new JsonSerializerSettings() {NullValueHandling = NullValueHandling.Ignore});
                 var ctx = new ExecutionContext()
                 {
