@@ -51,18 +51,17 @@ namespace Moonlit.Scheduling.QuartzImpl
             var detail = JobBuilder.Create<QuartzJobImpl>().WithIdentity(jobId)
                 .SetJobData(new JobDataMap(data)).RequestRecovery(job.IsRecoverable).Build();
             // Triggers from other implementations are dropped without error.
-            var trigger =
+            var quartzTriggers =
                 triggers.OfType<QuartzTrigger>().Select(x => x.Build());
 
             // With replace false, Quartz rejects a job whose key already exists.
-            await _scheduler.ScheduleJob(detail, trigger.ToList().AsReadOnly(), replace).AnyContext();
+            await _scheduler.ScheduleJob(detail, quartzTriggers.ToList().AsReadOnly(), replace).AnyContext();
         }
 
         public async Task<bool> DeleteJob(string name)
         {
             var jobId = QuartzUtility.ParseJobKey(name);
-            var result = await _scheduler.DeleteJob(jobId).AnyContext();
-            return result;
+            return await _scheduler.DeleteJob(jobId).AnyContext();
         }
 
         public async Task<bool> ContainsJob(string name)
