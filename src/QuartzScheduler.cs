@@ -20,16 +20,16 @@ namespace Moonlit.Scheduling.QuartzImpl
         {
             // Binary serialization is the default; any entry in Props, such as UseMySql's "json",
             // overrides it.
-            var op = new NameValueCollection
+            var props = new NameValueCollection
             {
                 { "quartz.serializer.type", "binary" }
             };
-            foreach (var k in options.Value.Props)
+            foreach (var prop in options.Value.Props)
             {
-                op[k.Key] = k.Value;
+                props[prop.Key] = prop.Value;
             }
 
-            var factory = new StdSchedulerFactory(op);
+            var factory = new StdSchedulerFactory(props);
             // Blocks on creation because constructors cannot await.
             _scheduler = factory.GetScheduler().GetAwaiter().GetResult();
             // Quartz creates job instances itself, so this listener supplies the service provider
